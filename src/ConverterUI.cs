@@ -12,7 +12,7 @@ namespace GarriRa
         #region Private members
 
         private String[] filenames;
-        private char[] _charSeparators = { '\\' };           
+        private char[] _charSeparators = { Path.DirectorySeparatorChar };           
         private Thread _t;
         private double _lfTotalLength;
         private String _path;
@@ -45,12 +45,12 @@ namespace GarriRa
                 String file, filename;
                 String strPath = "";
                 // Rebuilds the folder from every segment except the file name, ending in a
-                // backslash. DoConvert appends file names directly to this path.
+                // directory separator. DoConvert appends file names directly to this path.
                 for (int i = 0; i < split2.Length - 1; i++)
                 {
                     file = split2[i];
                     strPath += file;
-                    strPath += "\\";
+                    strPath += Path.DirectorySeparatorChar;
                 }
                 lblPath.Text = strPath;         // Display path
 
@@ -295,7 +295,7 @@ namespace GarriRa
             BinaryWriter bw;
             try
             {
-                // _path already ends in a backslash, so plain concatenation gives the full path.
+                // _path already ends in a directory separator, so plain concatenation gives the full path.
                 input = new StreamReader(_path + filename);
                 br = new BinaryReader(input.BaseStream);
                 // FileMode.CreateNew throws if the file exists, so an earlier output with the same

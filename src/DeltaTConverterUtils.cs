@@ -30,6 +30,7 @@ namespace GarriRa
 		public static byte[] RawSerialize(object anything, int rawsize)
 		{
 			IntPtr buffer = Marshal.AllocHGlobal(rawsize);
+			Marshal.Copy(new byte[rawsize], 0, buffer, rawsize);
 			Marshal.StructureToPtr(anything, buffer, false);
 			byte[] rawdatas = new byte [rawsize];
 			Marshal.Copy(buffer, rawdatas, 0, rawsize);
@@ -168,6 +169,13 @@ namespace GarriRa
 			// w is number of bytes in data
 			// subtract header
 			w -= _uHeaderSize;
+			byte[] p1 = br.ReadBytes((int)w);			// beam array from instrument
+			// False when the input ended early, so the beam array is shorter than the header
+			// promised; nothing of the ping is written then.
+			if(w != p1.Length)
+			{
+				return false;
+			}
 
 			// store time data, and write XTF Headers
 			//----------------------------------------
@@ -185,9 +193,9 @@ namespace GarriRa
 			xtf.ShipSpeed = xtf.FishSpeed = hdr.Speed / 10.0f;
 			xtf.PingNumber = ConvertDWORD(hdr.PingNumber);
 			float fv = 1500.0f;
-			// The logged sound speed is used only when bit 15 is set; otherwise 1500 m/s is
-			// assumed.
-			if(0 != (0x8000 & hdr.SoundVelocity))
+			// The logged sound speed is used only when bit 7 of its first stored byte is set;
+			// otherwise 1500 m/s is assumed.
+			if(0 != (0x0080 & hdr.SoundVelocity))
 			{
 				fv = ConvertShort(hdr.SoundVelocity) / 10.0f;
 			}
@@ -245,7 +253,6 @@ namespace GarriRa
 			// read the ping data, scale the depth values
 			// using the sound velocity and the range resolution.
 			//-------------------------------------------------------------
-			byte[] p1 = br.ReadBytes((int)w);			// beam array from instrument
 			byte[] dpa = new byte[uNumDepthArray];				// depth array data
 			// Depth scale in metres per raw count, corrected from a 1500 m/s reference to the
 			// logged sound speed. Example: fr 10 at 1500 m/s gives 0.01 m per count, so raw 2000
@@ -270,8 +277,8 @@ namespace GarriRa
 				if((iBeam % 2) == 1)
 				{
 					dpa[iDepthArray] |= (byte)(c << 4);
-					// A byte is summed only once its high nibble is set. With an odd beam count
-					// the last byte is written but never added to the sum.
+					// A byte is summed once its high nibble is set; with an odd beam count the
+					// last byte is summed after the loop.
 					uSum += dpa[iDepthArray];
 					iDepthArray++;
 				}
@@ -282,6 +289,10 @@ namespace GarriRa
 				iBeam++;
 				iColumn ++;
 				iColumn ++;
+			}
+			if((uNumBytes % 2) == 1)
+			{
+				uSum += dpa[iDepthArray];
 			}
 			brXtf.Write(dpa);
 			_iNumBathy++;
@@ -321,10 +332,7 @@ namespace GarriRa
 			uSum = ConvertWORD(uSum);
 			brXtf.Write(uSum);
 			uNumRead = (uint)w;
-
-			// False when the input ended early, so the beam array is shorter than the header
-			// promised.
-			return (w == p1.Length ? true : false);
+			return true;
 		}
 
 		public bool WriteFileHeader(BinaryWriter brXtf, LantedorHeader hdr, string filenameXtf)
@@ -496,10 +504,11 @@ namespace GarriRa
 		private float ConvertMRU(short iValue)
 		{
 			float fAngle = 0.0f;
-			if(0 != (iValue & 0x8000))
+			if(0 != (iValue & 0x0080))
 			{
-				// Only a value with bit 15 set holds an angle; it is stored in tenths of a degree
-				// offset by 900, so 900 gives 0 and 1000 gives +10.0. Otherwise 0 is returned.
+				// Only a value with bit 7 of its first stored byte set holds an angle; it is stored
+				// in tenths of a degree offset by 900, so 900 gives 0 and 1000 gives +10.0.
+				// Otherwise 0 is returned.
 				fAngle = (ConvertShort(iValue) - 900.0f) / 10.0f;
 			}
 			return (fAngle);

@@ -91,6 +91,90 @@ namespace GarriRa
 
     }
 
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct XTFPINGHEADER
+    {
+        public ushort MagicNumber;
+        public byte HeaderType;
+        public byte SubChannelNumber;
+        public ushort NumChansToFollow;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
+        public ushort[] Reserved1;
+        public uint NumBytesThisRecord;
+        public ushort Year;
+        public byte Month;
+        public byte Day;
+        public byte Hour;
+        public byte Minute;
+        public byte Second;
+        public byte HSeconds;
+        public ushort JulianDay;
+        public uint EventNumber;
+        public uint PingNumber;
+        public float SoundVelocity;
+        public float OceanTide;
+        public uint Reserved2;
+        public float ConductivityFreq;
+        public float TemperatureFreq;
+        public float PressureFreq;
+        public float PressureTemp;
+        public float Conductivity;
+        public float WaterTemperature;
+        public float Pressure;
+        public float ComputedSoundVelocity;
+        public float MagX;
+        public float MagY;
+        public float MagZ;
+        public float AuxVal1;
+        public float AuxVal2;
+        public float AuxVal3;
+        public float AuxVal4;
+        public float AuxVal5;
+        public float AuxVal6;
+        public float SpeedLog;
+        public float Turbidity;
+        public float ShipSpeed;
+        public float ShipGyro;
+        public double ShipYcoordinate;
+        public double ShipXcoordinate;
+        public ushort ShipAltitude;
+        public ushort ShipDepth;
+        public byte FixTimeHour;
+        public byte FixTimeMinute;
+        public byte FixTimeSecond;
+        public byte FixTimeHsecond;
+        public float FishSpeed;
+        public float KP;
+        public double FishYcoordinate;
+        public double FishXcoordinate;
+        public ushort SonarStatus;
+        public ushort RangeToFish;
+        public ushort BearingToFish;
+        public ushort CableOut;
+        public float Layback;
+        public float CableTension;
+        public float FishDepth;
+        public float FishAltitude;
+        public float FishAuxAltitude;
+        public float FishPitch;
+        public float FishRoll;
+        public float FishHeading;
+        public float Heave;
+        public float Yaw;
+        public uint AttitudeTimeTag;
+        public float DOT;
+        public uint NavFixMilliseconds;
+        public byte ComputerClockHour;
+        public byte ComputerClockMinute;
+        public byte ComputerClockSecond;
+        public byte ComputerClockHsec;
+        public short FishPositionDeltaX;
+        public short FishPositionDeltaY;
+        public byte FishPositionErrorCode;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 11)]
+        public byte[] ReservedSpace2;
+    }
+
 
 
 
@@ -188,7 +272,7 @@ namespace GarriRa
 
                 }                    
 
-                 catch (OverflowException a) { MessageBox.Show("Error! The source file is too large for sonar file format."); return; }
+                 catch (SystemException a) { MessageBox.Show("Error! The source file is too large for sonar file format."); return; }
             } 
             else
             {
