@@ -289,7 +289,7 @@ namespace GarriRa
             //
             // READ .83p file
             //
-            StreamReader input;
+            StreamReader input = null;
             BinaryReader br;
             FileStream fs;
             BinaryWriter bw;
@@ -308,9 +308,10 @@ namespace GarriRa
                 bw = new BinaryWriter(fs);
             }
 
-            catch (IOException e)
+            catch (SystemException e)
             {       
                 MessageBox.Show(e.ToString());
+                if (input != null) input.Close();
                 return false;
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -203,10 +204,11 @@ namespace GarriRa
 			xtf.SoundVelocity = fv / 2.0f;
 			float fr = ConvertShort(hdr.RangeResolution);
 			uNumBeams = ConvertWORD(hdr.numBeams);
-			// Only as many beams as fit in the data as 2-byte words are converted. This keeps the
-			// depth loop inside w bytes, but the intensity loop reads a second run of the same
-			// length after it.
-			uNumBytes = (ushort)(uNumBeams < (w / 2) ? uNumBeams : (w / 2));
+			// Only as many beams as fit in the data are converted: a 2-byte depth each, and a
+			// 2-byte intensity after the depths when the ping has them. This keeps both loops
+			// inside w bytes.
+			int iBytesPerBeam = (0 != hdr.IntensityBytes ? 4 : 2);
+			uNumBytes = (ushort)(uNumBeams < (w / iBytesPerBeam) ? uNumBeams : (w / iBytesPerBeam));
 			UInt16 uNumDepthArray = (UInt16)((uNumBytes + 1) / 2);
 			// Must match the bytes written below: ping header, parameter block, 2-byte depths, one
 			// flag byte per two beams, 2-byte intensities, and the 2-byte checksum.
@@ -350,7 +352,7 @@ namespace GarriRa
 			tmp.CopyTo(0, xion.RecordingProgramVersion, 0, tmp.Length);
 			tmp = "DeltaT";
 			tmp.CopyTo(0, xion.SonarName, 0, tmp.Length);
-			filenameXtf.CopyTo(0, xion.ThisFileName, 0, filenameXtf.Length);
+			filenameXtf.CopyTo(0, xion.ThisFileName, 0, Math.Min(filenameXtf.Length, xion.ThisFileName.Length));
 			xion.NavUnits = 3;				// decimal degrees
 			xion.NumberOfBathymetryChannels = 1;
 
@@ -480,8 +482,8 @@ namespace GarriRa
 			string st = new string(hdr.szTime);
 			string sh = new string(hdr.szHundreds);
 			string sdt = new string(hdr.szDate);
-			// The date is expected as day-MON-year and the time as h:m:s. Parts are parsed with
-			// the current culture and throw on malformed text.
+			// The date is expected as day-MON-year and the time as h:m:s. Parts throw on malformed
+			// text; the hundredths are parsed with a '.' whatever the current culture.
 			string[] sdts = sdt.Split(sDateSeps);
 			string[] sts = st.Split(sTimeSeps);
 			ping.Month = 0;
@@ -499,7 +501,7 @@ namespace GarriRa
 			ping.Hour = byte.Parse(sts[0]);
 			ping.Minute = byte.Parse(sts[1]);
 			ping.Second = byte.Parse(sts[2]);
-			ping.HSeconds = (byte)(double.Parse(sh) * 100);
+			ping.HSeconds = (byte)(double.Parse(sh, CultureInfo.InvariantCulture) * 100);
 		}
 		private float ConvertMRU(short iValue)
 		{

@@ -189,13 +189,14 @@ namespace GarriRa
             {
                 Log("Loading file: " + FDialog.FileName);
 
+                BinaryReader LantedorFile = null;
                 try
                 {
                     int X = 0;
                     RI_THETA_DATA2 RI_DATA;
                     LantedorHeader HEADER= new LantedorHeader();
                     
-                    BinaryReader LantedorFile = new BinaryReader(File.Open(FDialog.FileName, FileMode.Open, FileAccess.Read));
+                    LantedorFile = new BinaryReader(File.Open(FDialog.FileName, FileMode.Open, FileAccess.Read));
 
                     int headersize = Marshal.SizeOf(typeof(LantedorHeader));
 
@@ -205,6 +206,7 @@ namespace GarriRa
                     IntPtr ptr = Marshal.AllocHGlobal(headersize);
                     Marshal.Copy(bytes, 0, ptr, headersize);
                     HEADER = (LantedorHeader)Marshal.PtrToStructure(ptr, typeof(LantedorHeader));
+                    Marshal.FreeHGlobal(ptr);
 
 
                   
@@ -215,6 +217,7 @@ namespace GarriRa
                         IntPtr ptr2 = Marshal.AllocHGlobal(184);
                         Marshal.Copy(bytes, 0, ptr2, 184);
                         RI_DATA = (RI_THETA_DATA2)Marshal.PtrToStructure(ptr2, typeof(RI_THETA_DATA2));
+                        Marshal.FreeHGlobal(ptr2);
 
                         bytes = null;
 
@@ -234,7 +237,7 @@ namespace GarriRa
                     //Create array using allocated length of each file pointer
                     int intensityValue = 0;
                     byte[] ping = new byte[HEADER.totalBytes];
-                        for (X = 0; X < RI_DATA.beam_count - 1; X++)
+                        for (X = 0; X < RI_DATA.beam_count; X++)
                         {
                             if (HEADER.IntensityBytes > 1)
                             {
@@ -243,9 +246,9 @@ namespace GarriRa
 
                                 for (int i= HEADER.SamplesPerBeam/2; i > 0;i--)
                                 {
-                                    Array.Copy(bytes, offset,ping, intensityValue, 4);
+                                    Array.Copy(bytes, offset,ping, intensityValue, 1);
                                     intensityValue += 8;
-                                    offset += 4;
+                                    offset += 1;
                                 }
                             }
                         }
@@ -273,6 +276,7 @@ namespace GarriRa
                 }                    
 
                  catch (SystemException a) { MessageBox.Show("Error! The source file is too large for sonar file format."); return; }
+                 finally { if (LantedorFile != null) LantedorFile.Close(); }
             } 
             else
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -73,8 +74,25 @@ namespace GarriRa.Tests
         static string[] Convert(ConverterUI ui)
         {
             Member(ui, "btnConvert_Click", null, EventArgs.Empty);
-            Assert.True(((Thread)Member(ui, "_t")).Join(30000));
+            Answer((Thread)Member(ui, "_t"));
             return Lines(ui);
+        }
+
+        // Answers what opens while the thread runs, as a user would: the file dialog gets the file,
+        // a message box is closed. Returns the number of message boxes.
+        static int Answer(Thread t, string file = null)
+        {
+            int boxes = 0;
+            for (int i = 0; i < 300 && !t.Join(100); i++)
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is ConverterUI || f is Form1)).ToArray())
+                    f.Invoke(new Action(() =>
+                    {
+                        ComboBox name = f.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                        if (name != null) { name.Text = file; f.AcceptButton.PerformClick(); }
+                        else { boxes++; f.Close(); }
+                    }));
+            Assert.True(t.Join(0));
+            return boxes;
         }
 
         static byte[] ConvertPing(byte[] input)
@@ -101,16 +119,26 @@ namespace GarriRa.Tests
         public void ConvertWritesXtfBesideEachInputAndListsEachFile()
         {
             string dir = NewFolder();
+            string two = "two_is_a_survey_line_whose_name_is_longer_than_the_64_characters_of_xtf";
             File.WriteAllBytes(Path.Combine(dir, "one.83p"), Ping().Concat(Ping()).ToArray());
-            File.WriteAllBytes(Path.Combine(dir, "two.83p"), Ping(intensities: new ushort[] { 5, 6, 7 }));
+            File.WriteAllBytes(Path.Combine(dir, two + ".83p"), Ping(intensities: new ushort[] { 5, 6, 7 }));
             File.WriteAllText(Path.Combine(dir, "notes.83p"), "not a sonar recording");
-            var ui = Window(dir, "one.83p", "two.83p", "notes.83p");
+            File.WriteAllBytes(Path.Combine(dir, "busy.83p"), Ping());
+            Directory.CreateDirectory(Path.Combine(dir, "busy.XTF"));
+            var ui = Window(dir, "one.83p", two + ".83p", "notes.83p", "busy.83p");
 
-            Assert.Equal(new[] {
-                "one.83p  Bathy: 2  Intensity: 0",
-                "two.83p  Bathy: 1  Intensity: 1",
-                "notes.83p  Bathy: 0  Intensity: 0  ** Failed to read file completely. **",
-                "Done" }, Convert(ui));
+            // Hundredths of a second are written as "45" with a '.' even where the culture uses ','.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new[] {
+                    "one.83p  Bathy: 2  Intensity: 0",
+                    two + ".83p  Bathy: 1  Intensity: 1",
+                    "notes.83p  Bathy: 0  Intensity: 0  ** Failed to read file completely. **",
+                    "busy.83p  Bathy: 0  Intensity: 0  ** Failed to read file completely. **",
+                    "Done" }, Convert(ui));
+            }
+            finally { CultureInfo.DefaultThreadCurrentCulture = null; }
             byte[] xtf = File.ReadAllBytes(Path.Combine(dir, "one.XTF"));
             Assert.Equal(1024 + 2 * 340, xtf.Length);
             Assert.Equal("DeltaT" + new string('\0', 10), Encoding.ASCII.GetString(xtf, 18, 16));
@@ -125,7 +153,7 @@ namespace GarriRa.Tests
                 Assert.Equal(122.258333, BitConverter.ToDouble(xtf, at + 136), 6);
                 Assert.Equal(2000, Depth(xtf.Skip(at).ToArray(), 0));
             }
-            Assert.True(File.Exists(Path.Combine(dir, "two.XTF")));
+            Assert.Equal((two + ".XTF").Substring(0, 64), Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine(dir, two + ".XTF")), 100, 64));
         }
 
         [Fact]
@@ -218,6 +246,38 @@ namespace GarriRa.Tests
             int sum = xtf.Skip(256 + 4).Take(64 + 14 + 4 + 14).Sum(b => b);
             Assert.Equal(256 + 68 + 14 + 4 + 14 + 2, xtf.Length);
             Assert.Equal(sum & 0xFFFF, xtf[xtf.Length - 2] << 8 | xtf[xtf.Length - 1]);
+        }
+
+        [Fact]
+        public void MetadataWindowLogsTheHeaderOfTheChosenFile()
+        {
+            string dir = NewFolder(), file = Path.Combine(dir, "meta.83p");
+            // IntensityBytes 2 and, as the window reads them unswapped, 4 samples of 3 beams, packed
+            // two to a byte after the 184-byte parameter block.
+            byte[] ping = Ping(depths: new ushort[3]);
+            ping[117] = 2;
+            ping[72] = 4;
+            byte[] block = new byte[184];
+            block[6] = 7;
+            block[16] = 42;
+            block[66] = 3;
+            File.WriteAllBytes(file, ping.Take(256).Concat(block).Concat(new byte[6]).ToArray());
+            Form1 form = null;
+            var t = new Thread(() => form = new Form1());
+            t.Start();
+
+            Assert.Equal(0, Answer(t, file));
+            Assert.Equal(new[] { "Loading file: " + file, "Metadata:", "variable Latency: 7", "Ping Number: 42",
+                "Sonar Id: 0", "Sonar Model: 0", "Ping Rate: 0", "Range Set (* 0.1): 0", "Profile Tilt Angle: 0",
+                "Number of Beams: 768", "Samples: 4", "Intensity Values Per Byte: 2", "" },
+                ((TextBox)Member(form, "tbLogs")).Lines);
+
+            // A file shorter than its header is reported, not loaded.
+            File.WriteAllBytes(file, ping.Take(100).ToArray());
+            t = new Thread(() => form = new Form1());
+            t.Start();
+            Assert.Equal(1, Answer(t, file));
+            Assert.Equal(new[] { "Loading file: " + file, "" }, ((TextBox)Member(form, "tbLogs")).Lines);
         }
     }
 }
