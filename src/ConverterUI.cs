@@ -253,8 +253,7 @@ namespace GarriRa
                 UpdateListbox(strOut);
          }
 
-            String status = "Done";        // Final status
-            TerminateConvert(status);
+            TerminateConvert("Done");        // Final status
 
         } // ConvertThread()
 
@@ -268,9 +267,8 @@ namespace GarriRa
                 int i = br.PeekChar();
                 if (-1 == i) return true;
             }
-            catch (EndOfStreamException e)
+            catch (EndOfStreamException)
             {
-                String estr = e.ToString();         // To avoid compile warning
                 return true;
             }
 
@@ -359,7 +357,7 @@ namespace GarriRa
                 fileSeekPosn += bytesRead;
 
                 // Total progress %
-                lfProgressPercent = ((double)fileSeekPosn) / lfTotalLengthLocal;
+                lfProgressPercent = fileSeekPosn / lfTotalLengthLocal;
                 lfProgressPercent *= 100;
                 UpdateCurrentStatusBar((int)lfProgressPercent);
                 lfSoFarLength += bytesRead;
@@ -377,9 +375,8 @@ namespace GarriRa
                     bytesRead = converterUtils.ReadHeader(br, ref _hdr);
                 }
 
-                catch (EndOfStreamException e)
+                catch (EndOfStreamException)
                 {
-                    String estr = e.ToString();         // To avoid compile warning
                     eof = true;
                     break;
                 }

@@ -170,7 +170,7 @@ namespace GarriRa
 			// w is number of bytes in data
 			// subtract header
 			w -= _uHeaderSize;
-			byte[] p1 = br.ReadBytes((int)w);			// beam array from instrument
+			byte[] p1 = br.ReadBytes(w);			// beam array from instrument
 			// False when the input ended early, so the beam array is shorter than the header
 			// promised; nothing of the ping is written then.
 			if(w != p1.Length)
@@ -333,7 +333,7 @@ namespace GarriRa
 			}
 			uSum = ConvertWORD(uSum);
 			brXtf.Write(uSum);
-			uNumRead = (uint)w;
+			uNumRead = w;
 			return true;
 		}
 

@@ -194,15 +194,13 @@ namespace GarriRa
                 {
                     int X = 0;
                     RI_THETA_DATA2 RI_DATA;
-                    LantedorHeader HEADER= new LantedorHeader();
+                    LantedorHeader HEADER;
                     
                     LantedorFile = new BinaryReader(File.Open(FDialog.FileName, FileMode.Open, FileAccess.Read));
 
                     int headersize = Marshal.SizeOf(typeof(LantedorHeader));
 
-                    byte[] bytes = new byte[headersize];
-
-                    bytes = LantedorFile.ReadBytes(headersize);
+                    byte[] bytes = LantedorFile.ReadBytes(headersize);
                     IntPtr ptr = Marshal.AllocHGlobal(headersize);
                     Marshal.Copy(bytes, 0, ptr, headersize);
                     HEADER = (LantedorHeader)Marshal.PtrToStructure(ptr, typeof(LantedorHeader));
@@ -210,16 +208,12 @@ namespace GarriRa
 
 
                   
-                        RI_DATA = new RI_THETA_DATA2();
-
                         bytes = LantedorFile.ReadBytes(184); //reads the 184 byte R_I header
 
                         IntPtr ptr2 = Marshal.AllocHGlobal(184);
                         Marshal.Copy(bytes, 0, ptr2, 184);
                         RI_DATA = (RI_THETA_DATA2)Marshal.PtrToStructure(ptr2, typeof(RI_THETA_DATA2));
                         Marshal.FreeHGlobal(ptr2);
-
-                        bytes = null;
 
                         Log("Metadata:");
                         Log("variable Latency: " + RI_DATA.latency.ToString());
@@ -275,7 +269,7 @@ namespace GarriRa
 
                 }                    
 
-                 catch (SystemException a) { MessageBox.Show("Error! The source file is too large for sonar file format."); return; }
+                 catch (SystemException) { MessageBox.Show("Error! The source file is too large for sonar file format."); return; }
                  finally { if (LantedorFile != null) LantedorFile.Close(); }
             } 
             else
