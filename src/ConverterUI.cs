@@ -41,14 +41,14 @@ namespace GarriRa
                 filenames = openFileDialog1.FileNames;
 
                 // Load list of filenames
-                String[] split2 = openFileDialog1.FileName.Split(_charSeparators);
+                String[] pathParts = openFileDialog1.FileName.Split(_charSeparators);
                 String file, filename;
                 String strPath = "";
                 // Rebuilds the folder from every segment except the file name, ending in a
                 // directory separator. DoConvert appends file names directly to this path.
-                for (int i = 0; i < split2.Length - 1; i++)
+                for (int i = 0; i < pathParts.Length - 1; i++)
                 {
-                    file = split2[i];
+                    file = pathParts[i];
                     strPath += file;
                     strPath += Path.DirectorySeparatorChar;
                 }
@@ -57,8 +57,8 @@ namespace GarriRa
                 listBoxResult.Items.Clear();
                 foreach (String fname in filenames)
                 {
-                    split2 = fname.Split(_charSeparators);
-                    filename = split2[split2.Length - 1];
+                    pathParts = fname.Split(_charSeparators);
+                    filename = pathParts[pathParts.Length - 1];
                     listBoxResult.Items.Add(filename);
 
                 }
@@ -222,8 +222,8 @@ namespace GarriRa
                 // Cancel is checked here between files and inside DoConvert between pings.
                 if (_bCancel) break;      // Check for cancel
 
-                String[] split4 = path.Split(_charSeparators);
-                String filename = split4[split4.Length - 1];
+                String[] pathParts = path.Split(_charSeparators);
+                String filename = pathParts[pathParts.Length - 1];
                  UpdateCurrentFileText(filename);
 
                 //

@@ -157,7 +157,7 @@ namespace GarriRa
 			LantedorHeader hdr, 
 			ref UInt32 uNumRead)
 		{
-			UInt16 uNumBeams, uNumBytes ;
+			UInt16 uNumBeams, uNumBeamsInData ;
 			UInt16 iColumn, iBeam, iDepthArray;
 
 			// totalBytes counts the header too, so a value smaller than the header cannot describe
@@ -208,13 +208,13 @@ namespace GarriRa
 			// 2-byte intensity after the depths when the ping has them. This keeps both loops
 			// inside w bytes.
 			int iBytesPerBeam = (0 != hdr.IntensityBytes ? 4 : 2);
-			uNumBytes = (ushort)(uNumBeams < (w / iBytesPerBeam) ? uNumBeams : (w / iBytesPerBeam));
-			UInt16 uNumDepthArray = (UInt16)((uNumBytes + 1) / 2);
+			uNumBeamsInData = (ushort)(uNumBeams < (w / iBytesPerBeam) ? uNumBeams : (w / iBytesPerBeam));
+			UInt16 uNumDepthArray = (UInt16)((uNumBeamsInData + 1) / 2);
 			// Must match the bytes written below: ping header, parameter block, 2-byte depths, one
 			// flag byte per two beams, 2-byte intensities, and the 2-byte checksum.
 			xtf.NumBytesThisRecord = (UInt32)(_iNumBytesPingHeader + _iRiThetaSize) + 
-						(UInt32)uNumBytes * 2 + (UInt32)uNumDepthArray
-						+ (UInt32)uNumBytes * 2 + 2;
+						(UInt32)uNumBeamsInData * 2 + (UInt32)uNumDepthArray
+						+ (UInt32)uNumBeamsInData * 2 + 2;
 			byte[] p = RawSerialize(xtf, _iNumBytesPingHeader);
 			brXtf.Write(p);
 
@@ -261,7 +261,7 @@ namespace GarriRa
 			// becomes 20 m.
 			float fx = fv / 1500.0f * fr * 0.001f;
 			iBeam = iColumn = iDepthArray = 0;
-			while(iBeam < uNumBytes)
+			while(iBeam < uNumBeamsInData)
 			{
 				y = ConvertWORD(p1, iColumn);
 				float fd = y * fx;
@@ -292,7 +292,7 @@ namespace GarriRa
 				iColumn ++;
 				iColumn ++;
 			}
-			if((uNumBytes % 2) == 1)
+			if((uNumBeamsInData % 2) == 1)
 			{
 				uSum += dpa[iDepthArray];
 			}
@@ -304,7 +304,7 @@ namespace GarriRa
 			if(0 != hdr.IntensityBytes)
 			{
 				iBeam = 0;
-				while(iBeam < uNumBytes)
+				while(iBeam < uNumBeamsInData)
 				{
 					// iColumn continues from where the depth loop stopped, so intensities are read
 					// from the second half of the beam array, low byte first, unlike depths.
@@ -322,7 +322,7 @@ namespace GarriRa
 			}
 			else	// otherwise, make intensity data zero
 			{
-				for(iBeam=0; iBeam<uNumBytes; iBeam++)
+				for(iBeam=0; iBeam<uNumBeamsInData; iBeam++)
 				{
 					y = 0;
 					brXtf.Write(y);
@@ -339,24 +339,24 @@ namespace GarriRa
 
 		public bool WriteFileHeader(BinaryWriter brXtf, LantedorHeader hdr, string filenameXtf)
 		{
-			XTFFILEHEADER xion = new XTFFILEHEADER();
-			xion.RecordingProgramName = new char[8];
-			xion.RecordingProgramVersion = new char[8];
-			xion.SonarName = new char[16];
-			xion.ThisFileName = new char[64];
+			XTFFILEHEADER xtfHeader = new XTFFILEHEADER();
+			xtfHeader.RecordingProgramName = new char[8];
+			xtfHeader.RecordingProgramVersion = new char[8];
+			xtfHeader.SonarName = new char[16];
+			xtfHeader.ThisFileName = new char[64];
 			string tmp = "83p-Xtf";
-			xion.FileFormat = 0x7b;
-			xion.SystemType = 0;
-			tmp.CopyTo(0, xion.RecordingProgramName, 0, tmp.Length);
+			xtfHeader.FileFormat = 0x7b;
+			xtfHeader.SystemType = 0;
+			tmp.CopyTo(0, xtfHeader.RecordingProgramName, 0, tmp.Length);
 			tmp = "7.1";
-			tmp.CopyTo(0, xion.RecordingProgramVersion, 0, tmp.Length);
+			tmp.CopyTo(0, xtfHeader.RecordingProgramVersion, 0, tmp.Length);
 			tmp = "DeltaT";
-			tmp.CopyTo(0, xion.SonarName, 0, tmp.Length);
-			filenameXtf.CopyTo(0, xion.ThisFileName, 0, Math.Min(filenameXtf.Length, xion.ThisFileName.Length));
-			xion.NavUnits = 3;				// decimal degrees
-			xion.NumberOfBathymetryChannels = 1;
+			tmp.CopyTo(0, xtfHeader.SonarName, 0, tmp.Length);
+			filenameXtf.CopyTo(0, xtfHeader.ThisFileName, 0, Math.Min(filenameXtf.Length, xtfHeader.ThisFileName.Length));
+			xtfHeader.NavUnits = 3;				// decimal degrees
+			xtfHeader.NumberOfBathymetryChannels = 1;
 
-			byte[] p = RawSerialize(xion, Marshal.SizeOf(typeof(XTFFILEHEADER)));
+			byte[] p = RawSerialize(xtfHeader, Marshal.SizeOf(typeof(XTFFILEHEADER)));
 			brXtf.Write(p);
 
 			// Bathy channel 0

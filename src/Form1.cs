@@ -222,7 +222,7 @@ namespace GarriRa
                         Log("Sonar Model: " + RI_DATA.sonar_model.ToString());
                         Log("Ping Rate: " + RI_DATA.ping_rate.ToString());
                         Log("Range Set (* 0.1): " + (RI_DATA.range_set*0.1).ToString());                        
-                        Log("Profile Tilt Angle: " + HEADER.ProfileTiltAngel.ToString());
+                        Log("Profile Tilt Angle: " + HEADER.ProfileTiltAngle.ToString());
                         Log("Number of Beams: " + HEADER.numBeams.ToString());
                         Log("Samples: " + HEADER.SamplesPerBeam.ToString());
                         Log("Intensity Values Per Byte: " + HEADER.IntensityBytes.ToString());

@@ -83,7 +83,7 @@ namespace GarriRa
         public Int16 SoundVelocity;
         public Int16 RangeResolution;
         public UInt16 Reserved2;
-        public Int16 ProfileTiltAngel;
+        public Int16 ProfileTiltAngle;
         public Int16 RepRate;
         public UInt32 PingNumber;
         public UInt16 Reserved3; //NULL
